@@ -279,7 +279,7 @@ public class DamageText : MonoBehaviour
     {
         if (distance > m_maxTextDistance)
             return;
-        m_worldTexts.Add(new WorldTextInstance { m_worldPos = pos, m_text = type == TextType.Blocked ? "Blocked" : dmg.ToString(), m_fontSize = distance > m_smallFontDistance ? m_smallFontSize : m_largeFontSize });
+        m_worldTexts.Add(new WorldTextInstance { m_worldPos = pos, m_text = dmg.ToString(), m_fontSize = distance > m_smallFontDistance ? m_smallFontSize : m_largeFontSize });
     }
 
     public void UpdateWorldTexts(float dt)
