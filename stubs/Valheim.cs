@@ -47,7 +47,7 @@ public class Player : Character
     public ItemDrop.ItemData m_rightItem;
     public ItemDrop.ItemData m_leftItem;
     public ItemDrop.ItemData m_helmetItem;
-    public string m_hairItem = "";
+    public string m_hairItem;
     public bool m_attack;
     public Ship m_controlledShip;
     public long m_playerID;
