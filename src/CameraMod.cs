@@ -255,7 +255,7 @@ namespace CameraMod
             }
         }
         [HarmonyPatch(typeof(GameCamera), "UpdateCamera")]
-        static class UpdateCamera_PatchUpdateUpdateCamera
+        static class UpdateCamera_PatchUpdateCamera
         {
             //Need to change this early before UpdateCamera runs
             [HarmonyPriority(Priority.Last)]
@@ -298,7 +298,7 @@ namespace CameraMod
             }
         }
         [HarmonyPatch(typeof(Player), "Update")]
-        static class UpdatePlayer_PatchLateUpdate
+        static class UpdatePlayer_PatchUpdate
         {
             static void Postfix(Player __instance, Transform ___m_head, ref Rigidbody ___m_body, ref VisEquipment ___m_visEquipment, ItemDrop.ItemData ___m_rightItem, ItemDrop.ItemData ___m_leftItem, ItemDrop.ItemData ___m_helmetItem, string ___m_hairItem)
             {
@@ -350,7 +350,7 @@ namespace CameraMod
             }
         }
         [HarmonyPatch(typeof(Player), "LateUpdate")]
-        static class UpdatePlayer_PatchLateLateUpdate
+        static class UpdatePlayer_PatchLateUpdate
         {
             static void Postfix(Player __instance, Transform ___m_head, ref Rigidbody ___m_body, ref VisEquipment ___m_visEquipment, ItemDrop.ItemData ___m_rightItem, ItemDrop.ItemData ___m_leftItem)
             {
@@ -510,7 +510,7 @@ namespace CameraMod
             }
         }
         [HarmonyPatch(typeof(VisEquipment), "Update")]
-        static class UpdateVisEquipment_SetHelmetItem
+        static class UpdateVisEquipment_PatchUpdate
         {
             static void Prefix(VisEquipment __instance, ref GameObject ___m_helmetItemInstance, string ___m_helmetItem, ref Transform ___m_helmet, ref GameObject ___m_leftItemInstance, ref Transform ___m_leftHand, string ___m_hairItem, ref List<GameObject> ___m_shoulderItemInstances, ref CapsuleCollider[] ___m_clothColliders, int ___m_currentHelmetItemHash)
             {
