@@ -331,7 +331,7 @@ namespace CameraMod
                     //if the diffrence between looking direction and body direction is greater than the turnrange, rotate body to match look
                     if (Math.Abs(necktwist) > turnrange)
                     {
-                        float newYrot = ___m_body.rotation.eulerAngles.y * 1f;
+                        float newYrot = ___m_body.rotation.eulerAngles.y;
                         newYrot += (Math.Abs(necktwist) - turnrange) * Math.Sign(necktwist);//How much to rotate the body by if past the turn range
                         rotPlay = Quaternion.Euler(___m_body.rotation.eulerAngles.x, newYrot, ___m_body.rotation.eulerAngles.z);
                         mybod = ___m_body;
