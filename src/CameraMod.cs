@@ -361,7 +361,7 @@ namespace CameraMod
                 Player player = Player.m_localPlayer;
                 if (player != __instance)
                     return;
-                if (___m_leftItem != null && (___m_leftItem.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Bow) && attackingHold && ((fpv && ___m_body != null)) || (aimingTime > 0f))
+                if (___m_leftItem != null && (___m_leftItem.m_shared.m_itemType == ItemDrop.ItemData.ItemType.Bow) && attackingHold && (fpv && ___m_body != null) || (aimingTime > 0f))
                 {
                     aimingnewy = __instance.m_eye.transform.rotation.eulerAngles.y + 90f;
                     spine.rotation = Quaternion.Euler(spine.rotation.eulerAngles.x, aimingnewy, __instance.m_eye.transform.rotation.eulerAngles.x);
